@@ -50,7 +50,7 @@ namespace BelneLia
 
         /// <summary>
         /// Order matters. The connection string must be loaded before anything is logged. The SMS
-        /// sender runs on its own thread so OnStart can return to the service control manager. The
+        /// and e-mail senders run on their own threads so OnStart can return to the service control manager. The
         /// cruiser timer is enabled last, after the status has been written.
         /// </summary>
         protected override void OnStart(string[] args)
@@ -70,6 +70,11 @@ namespace BelneLia
             // Start only launches the thread. The sender may still be starting when this is
             // logged.
             Comm_Service_Log.AddLog(dbConnectionStirng, "SMS Sender Thread was started");
+
+            ////start Email sender Thread
+
+            Thread oThread_Email = new Thread(new ThreadStart(this.EmailSenderFunction));
+            oThread_Email.Start();
 
             ////update servic status
             Comm_Setting_Traffic.UpdateServiceStatus(dbConnectionStirng, true);
@@ -243,7 +248,7 @@ namespace BelneLia
             foreach (var oMessages in Reminder.ReminderEmailMessages)
             {
                 //Generate the jobs
-                if (TrafficManager.EnableSMSTraffic && oMessages.Value.Count > 0)
+                if (TrafficManager.EnableEmailTraffic && oMessages.Value.Count > 0)
                 {
                     Comm_Service_Log.AddLog(dbConnectionStirng, "Generating a new Email job for reminders. reminder ID: "+oMessages.Key +" count: " +oMessages.Value.Count);
 
@@ -281,7 +286,7 @@ namespace BelneLia
             foreach (var oMessages in Occasion.OccasionsEmailMessages)
             {
                 //Generate the jobs
-                if (TrafficManager.EnableSMSTraffic && oMessages.Value.Count > 0)
+                if (TrafficManager.EnableEmailTraffic && oMessages.Value.Count > 0)
                 {
                     Comm_Service_Log.AddLog(dbConnectionStirng, "Generating a new Email job for occasions");
 
