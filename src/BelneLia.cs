@@ -143,8 +143,8 @@ namespace BelneLia
             //reminder messages
             var Reminder = new Reminder();
             // The traffic flags and the SMS message rate from the connection row are passed
-            // through to message generation.
-            Reminder.GenerateReminderMessages(dbConnectionStirng, TrafficManager.EnableSMSTraffic, TrafficManager.EnableEmailTraffic, SMSConnection.MessageRate);
+            // through to message generation. With no SMS connection row the rate is 0: no spacing.
+            Reminder.GenerateReminderMessages(dbConnectionStirng, TrafficManager.EnableSMSTraffic, TrafficManager.EnableEmailTraffic, SMSConnection != null ? SMSConnection.MessageRate : 0);
 
             Comm_Service_Log.AddLog(dbConnectionStirng, " Reminiders SMSs & Emails were generated. SMS Messages Count : "
                                                                                                                                                         + Reminder.ReminderSMSMessages.Count
@@ -157,7 +157,7 @@ namespace BelneLia
             Comm_Service_Log.AddLog(dbConnectionStirng, "Getting the Occasions SMSs & Emails");
             //occasion messages
             var Occasion = new Occasion();
-            Occasion.GenerateOccasionsMessages(dbConnectionStirng, TrafficManager.EnableSMSTraffic, TrafficManager.EnableEmailTraffic, SMSConnection.MessageRate);
+            Occasion.GenerateOccasionsMessages(dbConnectionStirng, TrafficManager.EnableSMSTraffic, TrafficManager.EnableEmailTraffic, SMSConnection != null ? SMSConnection.MessageRate : 0);
             Comm_Service_Log.AddLog(dbConnectionStirng, " Occasions SMSs & Emails were generated. SMS Messages Count : "
                                                                                                                                                         + Occasion.OccasionsSMSMessages.Count
                                                                                                                                                         + " ,Email Messages Count: "
@@ -392,6 +392,7 @@ namespace BelneLia
                 if (TrafficManager == null)
                 {
                     Comm_Service_Log.AddLog(dbConnectionStirng, "Traffic informaiton was not found");
+                    timer_Cruiser.Enabled = true;
                     return;
                 }
 

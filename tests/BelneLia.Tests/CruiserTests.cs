@@ -85,6 +85,24 @@ namespace BelneLia.Tests
         }
 
         [Fact]
+        public void NeitherAMissingTrafficRowNorAMissingSmsConnectionStopsTheCruiser()
+        {
+            ResetDatabase();
+            Execute("DELETE FROM Comm_SMS_Connection; DELETE FROM Comm_Setting_Traffic");
+            Reminder(Contact("Ann", "0991000001", "ann@example.test"));
+
+            using (new RunningService())
+            {
+                WaitUntil(() => Column("SELECT Message FROM Comm_Service_Log").Contains("Traffic informaiton was not found"), "a tick without the traffic row");
+                Execute("INSERT INTO Comm_Setting_Traffic VALUES (1, 1, 1, @p0, 1)", DateTime.Now.AddHours(-1));
+                WaitUntil(() => DateTime.Parse(Value("SELECT ServiceCrusierNextExecution FROM Comm_Setting_Traffic")) > DateTime.Now, "the cruiser's run");
+            }
+
+            Assert.Equal(new[] { "Approved" }, Column("SELECT Status FROM Comm_SMS_Job"));
+            Assert.Equal(new[] { "Approved" }, Column("SELECT Status FROM Comm_Email_Job"));
+        }
+
+        [Fact]
         public void PoolingReleasesApprovedJobsWhoseTimeHasCome()
         {
             ResetDatabase();
