@@ -43,7 +43,7 @@ namespace BelneLia
         /// <summary>
         /// Empty until OnStart reads it from settings. Every database call depends on it.
         /// </summary>
-        private string dbConnectionStirng = "";
+        private string dbConnectionString = "";
         #endregion
 
         #region public Methods
@@ -56,10 +56,10 @@ namespace BelneLia
         protected override void OnStart(string[] args)
         {
             ////get db connection string
-            dbConnectionStirng = ServiceSettings.Default.dbConnectionString;
+            dbConnectionString = ServiceSettings.Default.dbConnectionString;
 
             ////add new log
-            Comm_Service_Log.AddLog(dbConnectionStirng, "Service starting");
+            Comm_Service_Log.AddLog(dbConnectionString, "Service starting");
 
             ////start SMS sender Thread
 
@@ -69,7 +69,7 @@ namespace BelneLia
 
             // Start only launches the thread. The sender may still be starting when this is
             // logged.
-            Comm_Service_Log.AddLog(dbConnectionStirng, "SMS Sender Thread was started");
+            Comm_Service_Log.AddLog(dbConnectionString, "SMS Sender Thread was started");
 
             ////start Email sender Thread
 
@@ -77,7 +77,7 @@ namespace BelneLia
             oThread_Email.Start();
 
             ////update servic status
-            Comm_Setting_Traffic.UpdateServiceStatus(dbConnectionStirng, true);
+            Comm_Setting_Traffic.UpdateServiceStatus(dbConnectionString, true);
 
             ////start the services
 
@@ -92,15 +92,15 @@ namespace BelneLia
         {
             try
             {
-                SMPPManager SMS = new SMPPManager(dbConnectionStirng, Program.C, Program.DAccess);
-                Comm_Service_Log.AddLog(dbConnectionStirng, "starting SMS Sender Process ");
+                SMPPManager SMS = new SMPPManager(dbConnectionString, Program.C, Program.DAccess);
+                Comm_Service_Log.AddLog(dbConnectionString, "starting SMS Sender Process ");
                 SMS.StartSMSSenderProcess();
-                Comm_Service_Log.AddLog(dbConnectionStirng, "SMS Sender Process was started ");
+                Comm_Service_Log.AddLog(dbConnectionString, "SMS Sender Process was started ");
 
             }
             catch (Exception ex)
             {
-                Comm_Service_Log.AddLog(dbConnectionStirng, "Error occure while starting SMS Sender Process " + ex.Message + ex.StackTrace, true);
+                Comm_Service_Log.AddLog(dbConnectionString, "Error occure while starting SMS Sender Process " + ex.Message + ex.StackTrace, true);
             }
         }
         /// <summary>
@@ -110,14 +110,14 @@ namespace BelneLia
         {
             try
             {
-                SMTPManager Email = new SMTPManager(dbConnectionStirng);
-                Comm_Service_Log.AddLog(dbConnectionStirng, "starting Email Sender Process ");
+                SMTPManager Email = new SMTPManager(dbConnectionString);
+                Comm_Service_Log.AddLog(dbConnectionString, "starting Email Sender Process ");
                 Email.StartEmailSenderProcess();
-                Comm_Service_Log.AddLog(dbConnectionStirng, "Email Sender Process was started");
+                Comm_Service_Log.AddLog(dbConnectionString, "Email Sender Process was started");
             }
             catch (Exception ex)
             {
-                Comm_Service_Log.AddLog(dbConnectionStirng, "Error occured while starting Email Process" + ex.Message + ex.StackTrace, true);
+                Comm_Service_Log.AddLog(dbConnectionString, "Error occured while starting Email Process" + ex.Message + ex.StackTrace, true);
             }
         }
 
@@ -129,24 +129,24 @@ namespace BelneLia
         private void CrusierFunction()
         {            
             //get traffic info
-            Comm_Setting_Traffic TrafficManager = Comm_Setting_Traffic.GetInfo(dbConnectionStirng);
+            Comm_Setting_Traffic TrafficManager = Comm_Setting_Traffic.GetInfo(dbConnectionString);
             
             //check if no service is found, return
             if (TrafficManager == null)
                 return;
 
-            Comm_SMS_Connection SMSConnection = Comm_SMS_Connection.GetSMSConnectionInformation(dbConnectionStirng);
+            Comm_SMS_Connection SMSConnection = Comm_SMS_Connection.GetSMSConnectionInformation(dbConnectionString);
 
             #region Get Reminders SMSs & Emails
 
-            Comm_Service_Log.AddLog(dbConnectionStirng, "Getting the Reminiders SMSs & Emails");
+            Comm_Service_Log.AddLog(dbConnectionString, "Getting the Reminiders SMSs & Emails");
             //reminder messages
             var Reminder = new Reminder();
             // The traffic flags and the SMS message rate from the connection row are passed
             // through to message generation. With no SMS connection row the rate is 0: no spacing.
-            Reminder.GenerateReminderMessages(dbConnectionStirng, TrafficManager.EnableSMSTraffic, TrafficManager.EnableEmailTraffic, SMSConnection != null ? SMSConnection.MessageRate : 0);
+            Reminder.GenerateReminderMessages(dbConnectionString, TrafficManager.EnableSMSTraffic, TrafficManager.EnableEmailTraffic, SMSConnection != null ? SMSConnection.MessageRate : 0);
 
-            Comm_Service_Log.AddLog(dbConnectionStirng, " Reminiders SMSs & Emails were generated. SMS Messages Count : "
+            Comm_Service_Log.AddLog(dbConnectionString, " Reminiders SMSs & Emails were generated. SMS Messages Count : "
                                                                                                                                                         + Reminder.ReminderSMSMessages.Count
                                                                                                                                                         +" ,Email Messages Count: "
                                                                                                                                                         +Reminder.ReminderEmailMessages.Count);
@@ -154,11 +154,11 @@ namespace BelneLia
 
             #region Get Occasions SMSs & Emails
 
-            Comm_Service_Log.AddLog(dbConnectionStirng, "Getting the Occasions SMSs & Emails");
+            Comm_Service_Log.AddLog(dbConnectionString, "Getting the Occasions SMSs & Emails");
             //occasion messages
             var Occasion = new Occasion();
-            Occasion.GenerateOccasionsMessages(dbConnectionStirng, TrafficManager.EnableSMSTraffic, TrafficManager.EnableEmailTraffic, SMSConnection != null ? SMSConnection.MessageRate : 0);
-            Comm_Service_Log.AddLog(dbConnectionStirng, " Occasions SMSs & Emails were generated. SMS Messages Count : "
+            Occasion.GenerateOccasionsMessages(dbConnectionString, TrafficManager.EnableSMSTraffic, TrafficManager.EnableEmailTraffic, SMSConnection != null ? SMSConnection.MessageRate : 0);
+            Comm_Service_Log.AddLog(dbConnectionString, " Occasions SMSs & Emails were generated. SMS Messages Count : "
                                                                                                                                                         + Occasion.OccasionsSMSMessages.Count
                                                                                                                                                         + " ,Email Messages Count: "
                                                                                                                                                         + Occasion.OccasionsEmailMessages.Count);
@@ -175,9 +175,9 @@ namespace BelneLia
                 //Generate the jobs
                 if (TrafficManager.EnableSMSTraffic && oMessages.Value.Count > 0)
                 {
-                    Comm_Service_Log.AddLog(dbConnectionStirng, "Generating a new SMS job for reminders- ReminderID:" + oMessages.Key + ", count : " + oMessages.Value.Count());
+                    Comm_Service_Log.AddLog(dbConnectionString, "Generating a new SMS job for reminders- ReminderID:" + oMessages.Key + ", count : " + oMessages.Value.Count());
                     //generate job
-                    var newSMSJob = new SMS_Job(dbConnectionStirng);
+                    var newSMSJob = new SMS_Job(dbConnectionString);
                     // The job is scheduled at the first message's ScheduledOn. If that value is
                     // null, .Value throws. The exception reaches the tick handler's catch, skips
                     // the remaining groups and leaves the next-execution date unchanged.
@@ -185,19 +185,19 @@ namespace BelneLia
                     //approve job
                     if (IsJobGenerated == true)
                     {
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "A new SMS job was generated. JobID :" + newSMSJob.job.ID);
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "Approving the new SMS job for reminders");
+                        Comm_Service_Log.AddLog(dbConnectionString, "A new SMS job was generated. JobID :" + newSMSJob.job.ID);
+                        Comm_Service_Log.AddLog(dbConnectionString, "Approving the new SMS job for reminders");
                         // Approval is attempted only for jobs that were actually created. Both
                         // steps are recorded under the user "System".
                         var Result = newSMSJob.ApproveJob("System");
                         if (Result == true)
-                            Comm_Service_Log.AddLog(dbConnectionStirng, "The new SMS job was approved");
+                            Comm_Service_Log.AddLog(dbConnectionString, "The new SMS job was approved");
                         else
-                            Comm_Service_Log.AddLog(dbConnectionStirng, "The new job was not approved");
+                            Comm_Service_Log.AddLog(dbConnectionString, "The new job was not approved");
                     }
                     else
                     {
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "System Could not generate a new SMS Job");
+                        Comm_Service_Log.AddLog(dbConnectionString, "System Could not generate a new SMS Job");
                     }
 
 
@@ -215,24 +215,24 @@ namespace BelneLia
                 //Generate the jobs
                 if (TrafficManager.EnableSMSTraffic && oMessages.Value.Count > 0)
                 {
-                    Comm_Service_Log.AddLog(dbConnectionStirng, "Generating a new SMS job for occasions- occasionID:" + oMessages.Key + ", count : " + oMessages.Value.Count());
+                    Comm_Service_Log.AddLog(dbConnectionString, "Generating a new SMS job for occasions- occasionID:" + oMessages.Key + ", count : " + oMessages.Value.Count());
                     //generate job
-                    var newSMSJob = new SMS_Job(dbConnectionStirng);
+                    var newSMSJob = new SMS_Job(dbConnectionString);
                     var IsJobGenerated = newSMSJob.AddNewJob("System", oMessages.Value, true, oMessages.Value.First().ScheduledOn.Value);
                     //approve job
                     if (IsJobGenerated == true)
                     {
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "A new SMS job was generated. JobID :" + newSMSJob.job.ID);
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "Approving the new SMS job for occasions");
+                        Comm_Service_Log.AddLog(dbConnectionString, "A new SMS job was generated. JobID :" + newSMSJob.job.ID);
+                        Comm_Service_Log.AddLog(dbConnectionString, "Approving the new SMS job for occasions");
                         var Result = newSMSJob.ApproveJob("System");
                         if (Result == true)
-                            Comm_Service_Log.AddLog(dbConnectionStirng, "The new SMS job was approved");
+                            Comm_Service_Log.AddLog(dbConnectionString, "The new SMS job was approved");
                         else
-                            Comm_Service_Log.AddLog(dbConnectionStirng, "The new job was not approved");
+                            Comm_Service_Log.AddLog(dbConnectionString, "The new job was not approved");
                     }
                     else
                     {
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "System Could not generate a new SMS Job");
+                        Comm_Service_Log.AddLog(dbConnectionString, "System Could not generate a new SMS Job");
                     }
 
 
@@ -250,28 +250,28 @@ namespace BelneLia
                 //Generate the jobs
                 if (TrafficManager.EnableEmailTraffic && oMessages.Value.Count > 0)
                 {
-                    Comm_Service_Log.AddLog(dbConnectionStirng, "Generating a new Email job for reminders. reminder ID: "+oMessages.Key +" count: " +oMessages.Value.Count);
+                    Comm_Service_Log.AddLog(dbConnectionString, "Generating a new Email job for reminders. reminder ID: "+oMessages.Key +" count: " +oMessages.Value.Count);
 
                     //generate job
-                    var newEmailJob = new Email_Job(dbConnectionStirng);
+                    var newEmailJob = new Email_Job(dbConnectionString);
                     // E-mail jobs take no schedule time, unlike SMS jobs.
                     var IsJobGenerated = newEmailJob.AddNewJob("System", oMessages.Value);
 
                     if (IsJobGenerated == true)
                     {
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "Generating a new SMS job for occasions- occasionID:" + oMessages.Key + ", count : " + oMessages.Value.Count());
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "A new Email job was generated. JobID :" + newEmailJob.job.ID);
+                        Comm_Service_Log.AddLog(dbConnectionString, "Generating a new SMS job for occasions- occasionID:" + oMessages.Key + ", count : " + oMessages.Value.Count());
+                        Comm_Service_Log.AddLog(dbConnectionString, "A new Email job was generated. JobID :" + newEmailJob.job.ID);
 
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "Approving the new Email job for reminders & occasions");
+                        Comm_Service_Log.AddLog(dbConnectionString, "Approving the new Email job for reminders & occasions");
                         var Result = newEmailJob.ApproveJob("System");
                         if (Result == true)
-                            Comm_Service_Log.AddLog(dbConnectionStirng, "The new Email job was approved");
+                            Comm_Service_Log.AddLog(dbConnectionString, "The new Email job was approved");
                         else
-                            Comm_Service_Log.AddLog(dbConnectionStirng, "The new Email was not approved");
+                            Comm_Service_Log.AddLog(dbConnectionString, "The new Email was not approved");
                     }
                     else
                     {
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "System Could not generate a new Email Job");
+                        Comm_Service_Log.AddLog(dbConnectionString, "System Could not generate a new Email Job");
                     }
 
                 }
@@ -288,25 +288,25 @@ namespace BelneLia
                 //Generate the jobs
                 if (TrafficManager.EnableEmailTraffic && oMessages.Value.Count > 0)
                 {
-                    Comm_Service_Log.AddLog(dbConnectionStirng, "Generating a new Email job for occasions");
+                    Comm_Service_Log.AddLog(dbConnectionString, "Generating a new Email job for occasions");
 
                     //generate job
-                    var newEmailJob = new Email_Job(dbConnectionStirng);
+                    var newEmailJob = new Email_Job(dbConnectionString);
                     var IsJobGenerated = newEmailJob.AddNewJob("System", oMessages.Value);
 
                     if (IsJobGenerated == true)
                     {
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "A new Email job was generated. JobID :" + newEmailJob.job.ID);
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "Approving the new Email job for occasions");
+                        Comm_Service_Log.AddLog(dbConnectionString, "A new Email job was generated. JobID :" + newEmailJob.job.ID);
+                        Comm_Service_Log.AddLog(dbConnectionString, "Approving the new Email job for occasions");
                         var Result = newEmailJob.ApproveJob("System");
                         if (Result == true)
-                            Comm_Service_Log.AddLog(dbConnectionStirng, "The new Email job was approved");
+                            Comm_Service_Log.AddLog(dbConnectionString, "The new Email job was approved");
                         else
-                            Comm_Service_Log.AddLog(dbConnectionStirng, "The new Email was not approved");
+                            Comm_Service_Log.AddLog(dbConnectionString, "The new Email was not approved");
                     }
                     else
                     {
-                        Comm_Service_Log.AddLog(dbConnectionStirng, "System Could not generate a new Email Job");
+                        Comm_Service_Log.AddLog(dbConnectionString, "System Could not generate a new Email Job");
                     }
 
 
@@ -333,17 +333,17 @@ namespace BelneLia
         {
             //update final pending session
 
-            SMPPManager Manager = new SMPPManager(dbConnectionStirng, Program.C, Program.DAccess);
+            SMPPManager Manager = new SMPPManager(dbConnectionString, Program.C, Program.DAccess);
             //kill the SMS Session
             Manager.FinalizeSession();
             Manager.DisconnectSMPP();
 
             #region Update the service status
-            Comm_Setting_Traffic.UpdateServiceStatus(dbConnectionStirng, false);
+            Comm_Setting_Traffic.UpdateServiceStatus(dbConnectionString, false);
 
             #endregion
 
-            Comm_Service_Log.AddLog(dbConnectionStirng, "Service was stopped");
+            Comm_Service_Log.AddLog(dbConnectionString, "Service was stopped");
         }
 
         #endregion
@@ -364,34 +364,34 @@ namespace BelneLia
 
                 #region clear logs
 
-                var SMSConn = Comm_SMS_Connection.GetSMSConnectionInformation(dbConnectionStirng);
-                var emailConn = Comm_Email_Connection.GetEmailConnectionInfo(dbConnectionStirng);
+                var SMSConn = Comm_SMS_Connection.GetSMSConnectionInformation(dbConnectionString);
+                var emailConn = Comm_Email_Connection.GetEmailConnectionInfo(dbConnectionString);
 
                 // Retention falls back to 3 when there is no SMS connection row or its SMSLogs is
                 // null. The service log uses the SMS retention value.
-                Comm_Service_Log.ClearLog(dbConnectionStirng, SMSConn != null && SMSConn.SMSLogs.HasValue ? SMSConn.SMSLogs.Value : 3);
+                Comm_Service_Log.ClearLog(dbConnectionString, SMSConn != null && SMSConn.SMSLogs.HasValue ? SMSConn.SMSLogs.Value : 3);
 
 
                 // The SMS and e-mail logs are cleared only when their connection row exists.
                 if (SMSConn != null)
-                    Comm_SMS_Log.ClearLog(dbConnectionStirng, SMSConn.SMSLogs.HasValue ? SMSConn.SMSLogs.Value : 3);
+                    Comm_SMS_Log.ClearLog(dbConnectionString, SMSConn.SMSLogs.HasValue ? SMSConn.SMSLogs.Value : 3);
 
                 if (emailConn != null)
-                    Comm_Email_Log.ClearLog(dbConnectionStirng, emailConn.EmailLogs.HasValue ? emailConn.EmailLogs.Value : 3);
+                    Comm_Email_Log.ClearLog(dbConnectionString, emailConn.EmailLogs.HasValue ? emailConn.EmailLogs.Value : 3);
 
                 #endregion
 
                 #region dividor cruiser body
-                Comm_Service_Log.AddLog(dbConnectionStirng, "Cruiser Timer tick");
+                Comm_Service_Log.AddLog(dbConnectionString, "Cruiser Timer tick");
 
                 //get traffic info
-                Comm_Service_Log.AddLog(dbConnectionStirng, "Getting the traffic informaiton");
-                Comm_Setting_Traffic TrafficManager = Comm_Setting_Traffic.GetInfo(dbConnectionStirng);
+                Comm_Service_Log.AddLog(dbConnectionString, "Getting the traffic informaiton");
+                Comm_Setting_Traffic TrafficManager = Comm_Setting_Traffic.GetInfo(dbConnectionString);
 
                 //check if no service is found, return
                 if (TrafficManager == null)
                 {
-                    Comm_Service_Log.AddLog(dbConnectionStirng, "Traffic informaiton was not found");
+                    Comm_Service_Log.AddLog(dbConnectionString, "Traffic informaiton was not found");
                     timer_Cruiser.Enabled = true;
                     return;
                 }
@@ -400,7 +400,7 @@ namespace BelneLia
                 DateTime ExecutionDate = TrafficManager.ServiceCrusierNextExecution;
                 // The comparison is against local DateTime.Now. The next date is ExecutionDate
                 // plus one day, not now plus one day, so the time of day stays fixed.
-                Comm_Service_Log.AddLog(dbConnectionStirng, "ExecutionDate " + ExecutionDate);
+                Comm_Service_Log.AddLog(dbConnectionString, "ExecutionDate " + ExecutionDate);
 
                 //check for job execution
                 if (DateTime.Now > ExecutionDate)
@@ -409,21 +409,21 @@ namespace BelneLia
                     // Catch-up example: stored 08:00 on day 1, service back on day 4. This run
                     // sets day 2 08:00, which is still past, so the next tick runs again. The
                     // function runs once per tick until the date is ahead of now.
-                    Comm_Service_Log.AddLog(dbConnectionStirng, "Execute the cruiser function ");
+                    Comm_Service_Log.AddLog(dbConnectionString, "Execute the cruiser function ");
                     //execute crusier fucniton
                     CrusierFunction();
-                    Comm_Service_Log.AddLog(dbConnectionStirng, "Finished from executing the cruiser function ");
+                    Comm_Service_Log.AddLog(dbConnectionString, "Finished from executing the cruiser function ");
                     //update next execution date
 
-                    Comm_Setting_Traffic.UpdateNextExecutionDate(dbConnectionStirng, ExecutionDate.AddDays(1));
-                    Comm_Service_Log.AddLog(dbConnectionStirng, "updateing the next execution date to" + ExecutionDate.AddDays(1));
+                    Comm_Setting_Traffic.UpdateNextExecutionDate(dbConnectionString, ExecutionDate.AddDays(1));
+                    Comm_Service_Log.AddLog(dbConnectionString, "updateing the next execution date to" + ExecutionDate.AddDays(1));
                 }
 
                 #endregion
             }
             catch (Exception ex)
             {
-                Comm_Service_Log.AddLog(dbConnectionStirng, "error occured while ServiceTimer_Tick" + ex.Message + ex.StackTrace, true);
+                Comm_Service_Log.AddLog(dbConnectionString, "error occured while ServiceTimer_Tick" + ex.Message + ex.StackTrace, true);
             }
 
             timer_Cruiser.Enabled = true;
@@ -440,19 +440,19 @@ namespace BelneLia
             this.timer_ScheduledJobPooling.Enabled = false;
             try
             {
-                SMS_Job.ScheduledJobsPooling(dbConnectionStirng);
+                SMS_Job.ScheduledJobsPooling(dbConnectionString);
             }
             catch (Exception ex)
             {
-                Comm_Service_Log.AddLog(dbConnectionStirng, "Error occured while ScheduledJobPooling " + ex.Message + ex.StackTrace, true);
+                Comm_Service_Log.AddLog(dbConnectionString, "Error occured while ScheduledJobPooling " + ex.Message + ex.StackTrace, true);
             }
             try
             {
-                Email_Job.ScheduledJobsPooling(dbConnectionStirng);
+                Email_Job.ScheduledJobsPooling(dbConnectionString);
             }
             catch (Exception ex)
             {
-                Comm_Service_Log.AddLog(dbConnectionStirng, "Error occured while ScheduledJobPooling " + ex.Message + ex.StackTrace, true);
+                Comm_Service_Log.AddLog(dbConnectionString, "Error occured while ScheduledJobPooling " + ex.Message + ex.StackTrace, true);
             }
             this.timer_ScheduledJobPooling.Enabled = true;
         }
