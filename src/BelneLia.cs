@@ -126,7 +126,7 @@ namespace BelneLia
         /// job right after creating it. Entries with an empty message list are skipped. If no
         /// traffic settings row exists, it returns without doing anything.
         /// </summary>
-        private void CrusierFunction()
+        private void CruiserFunction()
         {            
             //get traffic info
             Comm_Setting_Traffic TrafficManager = Comm_Setting_Traffic.GetInfo(dbConnectionString);
@@ -351,10 +351,10 @@ namespace BelneLia
         #region event handlers
 
         /// <summary>
-        /// Every tick clears old logs, then runs CrusierFunction if the stored execution time has
+        /// Every tick clears old logs, then runs CruiserFunction if the stored execution time has
         /// passed.
         /// </summary>
-        private void timer_Cruiser_TicK(Object source, ElapsedEventArgs e)
+        private void timer_Cruiser_Tick(Object source, ElapsedEventArgs e)
         {
             try
             {
@@ -411,7 +411,7 @@ namespace BelneLia
                     // function runs once per tick until the date is ahead of now.
                     Comm_Service_Log.AddLog(dbConnectionString, "Execute the cruiser function ");
                     //execute crusier fucniton
-                    CrusierFunction();
+                    CruiserFunction();
                     Comm_Service_Log.AddLog(dbConnectionString, "Finished from executing the cruiser function ");
                     //update next execution date
 
@@ -493,7 +493,7 @@ namespace BelneLia
             //cruiser Timer
             // 
             this.timer_Cruiser.Interval = 1000D;
-            this.timer_Cruiser.Elapsed += new System.Timers.ElapsedEventHandler(this.timer_Cruiser_TicK);
+            this.timer_Cruiser.Elapsed += new System.Timers.ElapsedEventHandler(this.timer_Cruiser_Tick);
 
             this.timer_ScheduledJobPooling.Enabled = true;
             this.timer_ScheduledJobPooling.Interval = 300000D;
